@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.IO;
-using WelmeTixCode;
+using FireFormInterfaces;
 
 namespace LanviLor.Forms2023
 {
@@ -11,7 +11,7 @@ namespace LanviLor.Forms2023
     /// The attributes register this printer for the 2023 W-2G form and name the template file it
     /// fills.
     /// </summary>
-    [WelmeTixInterfaces.FormType("W-2G"), WelmeTixInterfaces.FormYear(2023), WelmeTixInterfaces.Print("5233_LW2GD1-2023-Copy1.pdf")]
+    [FireFormInterfaces.FormType("W-2G"), FireFormInterfaces.FormYear(2023), FireFormInterfaces.Print("5233_LW2GD1-2023-Copy1.pdf")]
     public class Print_5233_LW2GD1_2023_Copy1 : IPrint
     {
         /// <summary>
@@ -29,11 +29,11 @@ namespace LanviLor.Forms2023
         /// Keeps only IW_2G items, in input order, and silently drops the rest. A null entry
         /// throws, because GetType is called on it.
         /// </summary>
-        public List<WelmeTixInterfaces.Forms2023.IW_2G> ExtractOperableItems(List<object> objects)
+        public List<FireFormInterfaces.Forms2023.IW_2G> ExtractOperableItems(List<object> objects)
         {
-            var select = typeof(WelmeTixInterfaces.Forms2023.IW_2G);
+            var select = typeof(FireFormInterfaces.Forms2023.IW_2G);
             var found = objects.Where(q => select.IsAssignableFrom(q.GetType())).
-                Select(q => (WelmeTixInterfaces.Forms2023.IW_2G)q).
+                Select(q => (FireFormInterfaces.Forms2023.IW_2G)q).
                 ToList();
             return found;
         }
@@ -41,7 +41,7 @@ namespace LanviLor.Forms2023
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
         {
-            List<WelmeTixInterfaces.Forms2023.IW_2G> operableItems = ExtractOperableItems(forms);
+            List<FireFormInterfaces.Forms2023.IW_2G> operableItems = ExtractOperableItems(forms);
             // Fails before the template is loaded, so an empty selection never produces a blank
             // document.
             if (operableItems.Count == 0) { throw new Exception("No printable forms found"); }
@@ -49,7 +49,7 @@ namespace LanviLor.Forms2023
             var data = new List<List<FieldData>>();
             foreach (var form in operableItems)
             {
-                var s = form as WelmeTixData.Forms2023.W_2G;
+                var s = form as FireFormData.Forms2023.W_2G;
                 var dataRow = s.ToFieldData();
                 data.Add(dataRow);
             }
@@ -82,13 +82,13 @@ namespace LanviLor.Forms2023
 
         public void Print(List<object> forms, PrintParameters parameters)
         {
-            List<WelmeTixInterfaces.Forms2023.IW_2G> operableItems = ExtractOperableItems(forms);
+            List<FireFormInterfaces.Forms2023.IW_2G> operableItems = ExtractOperableItems(forms);
             if (operableItems.Count == 0) { throw new Exception("No printable forms found"); }
 
             var data = new List<List<FieldData>>();
             foreach (var form in operableItems)
             {
-                var s = form as WelmeTixData.Forms2023.W_2G;
+                var s = form as FireFormData.Forms2023.W_2G;
                 var dataRow = s.ToFieldData();
                 data.Add(dataRow);
             }

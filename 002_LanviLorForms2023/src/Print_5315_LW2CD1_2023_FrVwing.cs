@@ -4,10 +4,10 @@ using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using WelmeTixData;
-using WelmeTixData.Forms2023;
-using WelmeTixInterfaces;
-using WelmeTixInterfaces.Forms2023;
+using FireFormData;
+using FireFormData.Forms2023;
+using FireFormInterfaces;
+using FireFormInterfaces.Forms2023;
 
 namespace LanviLor.Forms2023
 {

@@ -1,7 +1,6 @@
-using WelmeTixData.Forms2023;
-using WelmeTixInterfaces;
-using WelmeTixInterfaces.Forms2023;
-using WelmeTixLibrary;
+using FireFormData.Forms2023;
+using FireFormInterfaces;
+using FireFormInterfaces.Forms2023;
 using System;
 using System.Collections.Generic;
 using System.IO;

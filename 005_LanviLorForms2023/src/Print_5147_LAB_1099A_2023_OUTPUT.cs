@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using WelmeTixCode;
-using WelmeTixData.Forms2023;
-using WelmeTixInterfaces;
-using WelmeTixInterfaces.Forms2023;
+using FireFormData.Forms2023;
+using FireFormInterfaces;
+using FireFormInterfaces.Forms2023;
 
 namespace LanviLor.Forms2023
 {

@@ -1,6 +1,6 @@
-using WelmeTixData.Forms2023;
-using WelmeTixInterfaces.Forms2023;
-using WelmeTixInterfaces;
+using FireFormData.Forms2023;
+using FireFormInterfaces.Forms2023;
+using FireFormInterfaces;
 using System;
 using System.Collections.Generic;
 using System.IO;

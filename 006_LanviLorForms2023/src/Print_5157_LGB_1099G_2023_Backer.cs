@@ -7,7 +7,6 @@ using System.Reflection;
 
 using FireFormInterfaces;
 using FireFormInterfaces.Forms2023;
-using FireFormInterfaces.Types;
 using FireFormData.Forms2023;
 
 namespace LanviLor.Forms2023
