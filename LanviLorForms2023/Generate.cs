@@ -100,6 +100,9 @@ namespace LanviLor
                 foreach (var page in Pages())
                 {
                     var reader = new PdfReader(page);
+                    // The pages are flattened: without this PdfCopy points the catalog at an
+                    // AcroForm that it never writes.
+                    reader.Catalog.Remove(PdfName.Acroform);
                     copy.AddPage(copy.GetImportedPage(reader, 1));
                     reader.Close();
                 }

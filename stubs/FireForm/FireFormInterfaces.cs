@@ -13,9 +13,10 @@ namespace FireFormInterfaces
         void Print(List<object> forms, PrintParameters parameters);
     }
 
+    // FormKind is 0, no kind, until the host sets it.
     public class PrintParameters
     {
-        public enum FormKindEnum { Copy, FederalReturn, Original, Recipient, SameRecipient, SameRecipientPerPage, SeperateForAddress, Single, SingleRecipientMultiplePages }
+        public enum FormKindEnum { Copy = 1, FederalReturn, Original, Recipient, SameRecipient, SameRecipientPerPage, SeperateForAddress, Single, SingleRecipientMultiplePages }
 
         public enum PrintTypeEnum { AO_PDF, Browser, DrawText, Electronic, Fill, FillOnly, HighDPI, Interactive, Normal, Repeat8AndCutHalf, Scan, WithText }
 
