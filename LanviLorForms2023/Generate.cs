@@ -115,8 +115,12 @@ namespace LanviLor
         /// </summary>
         public List<string> SaveToFiles()
         {
+            if (!isMemoryOnly)
+            {
+                return new List<string>(pageFiles);
+            }
             var files = new List<string>();
-            foreach (var page in Pages())
+            foreach (var page in pages)
             {
                 var file = Path.GetTempFileName();
                 File.WriteAllBytes(file, page);
