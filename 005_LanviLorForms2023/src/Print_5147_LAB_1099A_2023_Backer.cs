@@ -23,10 +23,9 @@ namespace LanviLor.Forms2023
         /// </summary>
         public const string RESOURCE_NAME = "a52bdc2f-9729-4e3c-862e-9f34fa112317";
         /// <summary>
-        /// At zero, the several-recipients path closes a page after every record, so each record
-        /// gets its own page with slot suffix 1.
+        /// One slot per page: each record gets its own page with slot suffix 1.
         /// </summary>
-        public const int FORMS_PER_PAGE = 0;
+        public const int FORMS_PER_PAGE = 1;
 
         public List<I_1099_A> ExtractOperableItems(List<object> objects)
         {

@@ -23,7 +23,7 @@ namespace LanviLor.Forms2023
         /// null when no resource has exactly this name.
         /// </summary>
         public const string RESOURCE_NAME = "3e76147b-f5fe-46fb-80ca-55bfaeaefc03";
-        public const int FORMS_PER_PAGE = 0;
+        public const int FORMS_PER_PAGE = 1;
 
         /// <summary>
         /// Keeps only objects implementing I_1099_A, in input order. Anything else is dropped

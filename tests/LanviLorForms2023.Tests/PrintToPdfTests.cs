@@ -67,6 +67,20 @@ namespace LanviLorForms2023.Tests
             }
         }
 
+        [Theory]
+        [InlineData("5148_LAC-1099A-2023-Backer.pdf", PrintParameters.FormKindEnum.FederalReturn)]
+        [InlineData("5147_LAB-1099A-2023-Backer.pdf", PrintParameters.FormKindEnum.SameRecipientPerPage)]
+        public void ABackerInItsSameRecipientKindFillsEachFormsPage(string template, PrintParameters.FormKindEnum kind)
+        {
+            var layout = Host.Layout(template);
+
+            var pages = Host.Pages(layout.PrintToPDF(Host.Forms(layout.GetType()), new PrintParameters { FormKind = kind }));
+
+            Assert.Equal(5, pages.Count);
+            for (int i = 0; i < 5; i++)
+                Assert.Single(pages[i], w => w.Text == Host.Names[i].Split(' ')[0]);
+        }
+
         [Fact]
         public void DefaultsGoOnlyToTheSlotTheyNameWhenPacking()
         {
