@@ -68,8 +68,8 @@ namespace LanviLor.Forms2023
                      parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage, 
                      parameters.DefaultData);
                  
-                 Assembly a = Assembly.GetExecutingAssembly();
-                 Stream resource = a.GetManifestResourceStream(RESOURCE_NAME);
+                 Assembly assembly = Assembly.GetExecutingAssembly();
+                 Stream resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
                  // The template, the draft flag and a flag that is true only for the Normal print
                  // type are all fixed here, before any page is filled.
@@ -124,8 +124,8 @@ namespace LanviLor.Forms2023
                      parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage, 
                      parameters.DefaultData);
                  
-                 Assembly a = Assembly.GetExecutingAssembly();
-                 Stream resource = a.GetManifestResourceStream(RESOURCE_NAME);
+                 Assembly assembly = Assembly.GetExecutingAssembly();
+                 Stream resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
                  Generate pdf = new Generate(
                      resource, 
@@ -169,12 +169,12 @@ namespace LanviLor.Forms2023
                          // every slot.
                          for (int formNo = 1; formNo <= numberOfFormsPerPage; formNo++)
                          {
-                             foreach (FieldData data2 in formData)
+                             foreach (FieldData field in formData)
                              {
                                  // Cloned because the same form's fields are reused for every
                                  // slot. Renaming the original would stack suffixes, giving
                                  // "Box1#12" on the second pass.
-                                 FieldData formItem = data2.Clone();
+                                 FieldData formItem = field.Clone();
                                  if (formItem.Name.Contains("#")) formItem.Name += formNo;
                                  formFields.Add(formItem);
                              }
@@ -198,11 +198,11 @@ namespace LanviLor.Forms2023
 
                      foreach (List<FieldData> formData in data)
                      {
-                         foreach (FieldData formData2 in formData)
+                         foreach (FieldData field in formData)
                          {
                              // Cloned so the renaming above does not alter the form's own field
                              // list.
-                             FieldData formItem = formData2.Clone();                            
+                             FieldData formItem = field.Clone();                            
                              // Only names containing "#" are per slot. Appending the slot number
                              // turns "Box1#" into "Box1#1" or "Box1#2", so two forms on one page
                              // fill different fields. Names without "#" are added once per form on
@@ -302,8 +302,8 @@ namespace LanviLor.Forms2023
                      parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage, 
                      parameters.DefaultData);
                  
-                 Assembly a = Assembly.GetExecutingAssembly();
-                 Stream resource = a.GetManifestResourceStream(RESOURCE_NAME);
+                 Assembly assembly = Assembly.GetExecutingAssembly();
+                 Stream resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
                  Generate pdf = new Generate(
                      resource, 
@@ -350,8 +350,8 @@ namespace LanviLor.Forms2023
                      parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage, 
                      parameters.DefaultData);
                  
-                 Assembly a = Assembly.GetExecutingAssembly();
-                 Stream resource = a.GetManifestResourceStream(RESOURCE_NAME);
+                 Assembly assembly = Assembly.GetExecutingAssembly();
+                 Stream resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
                  Generate pdf = new Generate(
                      resource, 
@@ -390,9 +390,9 @@ namespace LanviLor.Forms2023
 
                          for (int formNo = 1; formNo <= numberOfFormsPerPage; formNo++)
                          {
-                             foreach (FieldData data2 in formData)
+                             foreach (FieldData field in formData)
                              {
-                                 FieldData formItem = data2.Clone();
+                                 FieldData formItem = field.Clone();
                                  if (formItem.Name.Contains("#")) formItem.Name += formNo;
                                  formFields.Add(formItem);
                              }
@@ -413,9 +413,9 @@ namespace LanviLor.Forms2023
 
                      foreach (List<FieldData> formData in data)
                      {
-                         foreach (FieldData formData2 in formData)
+                         foreach (FieldData field in formData)
                          {
-                             FieldData formItem = formData2.Clone();                            
+                             FieldData formItem = field.Clone();                            
                              if (formItem.Name.Contains("#")) formItem.Name += formNo;
                              formFields.Add(formItem);
                          }
@@ -494,8 +494,8 @@ namespace LanviLor.Forms2023
                      parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage, 
                      parameters.DefaultData);
                  
-                 Assembly a = Assembly.GetExecutingAssembly();
-                 Stream resource = a.GetManifestResourceStream(RESOURCE_NAME);
+                 Assembly assembly = Assembly.GetExecutingAssembly();
+                 Stream resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
                  Generate pdf = new Generate(
                      resource, 
@@ -542,8 +542,8 @@ namespace LanviLor.Forms2023
                      parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage, 
                      parameters.DefaultData);
                  
-                 Assembly a = Assembly.GetExecutingAssembly();
-                 Stream resource = a.GetManifestResourceStream(RESOURCE_NAME);
+                 Assembly assembly = Assembly.GetExecutingAssembly();
+                 Stream resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
                  Generate pdf = new Generate(
                      resource, 
@@ -581,9 +581,9 @@ namespace LanviLor.Forms2023
 
                          for (int formNo = 1; formNo <= numberOfFormsPerPage; formNo++)
                          {
-                             foreach (FieldData data2 in formData)
+                             foreach (FieldData field in formData)
                              {
-                                 FieldData formItem = data2.Clone();
+                                 FieldData formItem = field.Clone();
                                  if (formItem.Name.Contains("#")) formItem.Name += formNo;
                                  formFields.Add(formItem);
                              }
@@ -604,9 +604,9 @@ namespace LanviLor.Forms2023
 
                      foreach (List<FieldData> formData in data)
                      {
-                         foreach (FieldData formData2 in formData)
+                         foreach (FieldData field in formData)
                          {
-                             FieldData formItem = formData2.Clone();                            
+                             FieldData formItem = field.Clone();                            
                              if (formItem.Name.Contains("#")) formItem.Name += formNo;
                              formFields.Add(formItem);
                          }
@@ -685,8 +685,8 @@ namespace LanviLor.Forms2023
                      parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage, 
                      parameters.DefaultData);
                  
-                 Assembly a = Assembly.GetExecutingAssembly();
-                 Stream resource = a.GetManifestResourceStream(RESOURCE_NAME);
+                 Assembly assembly = Assembly.GetExecutingAssembly();
+                 Stream resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
                  Generate pdf = new Generate(
                      resource, 
@@ -733,8 +733,8 @@ namespace LanviLor.Forms2023
                      parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage, 
                      parameters.DefaultData);
                  
-                 Assembly a = Assembly.GetExecutingAssembly();
-                 Stream resource = a.GetManifestResourceStream(RESOURCE_NAME);
+                 Assembly assembly = Assembly.GetExecutingAssembly();
+                 Stream resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
                  Generate pdf = new Generate(
                      resource, 
@@ -772,9 +772,9 @@ namespace LanviLor.Forms2023
 
                          for (int formNo = 1; formNo <= numberOfFormsPerPage; formNo++)
                          {
-                             foreach (FieldData data2 in formData)
+                             foreach (FieldData field in formData)
                              {
-                                 FieldData formItem = data2.Clone();
+                                 FieldData formItem = field.Clone();
                                  if (formItem.Name.Contains("#")) formItem.Name += formNo;
                                  formFields.Add(formItem);
                              }
@@ -795,9 +795,9 @@ namespace LanviLor.Forms2023
 
                      foreach (List<FieldData> formData in data)
                      {
-                         foreach (FieldData formData2 in formData)
+                         foreach (FieldData field in formData)
                          {
-                             FieldData formItem = formData2.Clone();                            
+                             FieldData formItem = field.Clone();                            
                              if (formItem.Name.Contains("#")) formItem.Name += formNo;
                              formFields.Add(formItem);
                          }

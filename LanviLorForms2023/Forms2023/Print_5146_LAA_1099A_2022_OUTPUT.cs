@@ -129,8 +129,8 @@ namespace LanviLor.Forms2023
             var tempPaths = generator.SaveToFiles();
 
             // Print Generated Form
-            Render hummus = new Render(tempPaths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-            hummus.PrintPdf();
+            Render render = new Render(tempPaths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
         }
 
         /// <summary>

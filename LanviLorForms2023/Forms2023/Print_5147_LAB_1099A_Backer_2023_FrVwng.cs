@@ -49,8 +49,8 @@ namespace LanviLor.Forms2023
             List<List<FieldData>> map = new List<List<FieldData>>();
             foreach (var form in f)
             {
-                var fed = form as FireFormData.Forms2023._1099_A;
-                var fd = fed.ToFieldData();
+                var internalForm = form as FireFormData.Forms2023._1099_A;
+                var fd = internalForm.ToFieldData();
                 map.Add(fd);
             }
 
@@ -61,17 +61,17 @@ namespace LanviLor.Forms2023
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             var stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
             // Memory-only mode is used only when the print type is Normal.
-            var FormPrinter = new Generate(stream, isDraft: parameters.IsDraft, isMemoryOnly: parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
+            var generator = new Generate(stream, isDraft: parameters.IsDraft, isMemoryOnly: parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
 
             foreach (var fields in filledMap)
             {
-                FormPrinter.ApplyDataToPage(fields);
+                generator.ApplyDataToPage(fields);
             }
             
             // Saved to a temp file, read whole into memory, then deleted. The returned stream does
             // not depend on the file.
             var p = System.IO.Path.GetTempFileName() ;
-            FormPrinter.Save( p);
+            generator.Save( p);
             MemoryStream mem = new MemoryStream(System.IO.File.ReadAllBytes(p));
             mem.Position = 0;
             File.Delete(p);
@@ -90,8 +90,8 @@ namespace LanviLor.Forms2023
             List<List<FieldData>> map = new List<List<FieldData>>();
             foreach (var form in f)
             {
-                var fed = form as FireFormData.Forms2023._1099_A;
-                var fd = fed.ToFieldData();
+                var internalForm = form as FireFormData.Forms2023._1099_A;
+                var fd = internalForm.ToFieldData();
                 map.Add(fd);
             }
 
@@ -99,16 +99,16 @@ namespace LanviLor.Forms2023
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             var stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var FormPrinter = new Generate(stream, isDraft: parameters.IsDraft, isMemoryOnly: parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
+            var generator = new Generate(stream, isDraft: parameters.IsDraft, isMemoryOnly: parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
 
             foreach (var fields in filledMap)
             {
-                FormPrinter.ApplyDataToPage(fields);
+                generator.ApplyDataToPage(fields);
             }
 
             // Sends the saved pages to the printer with the pre-printed offsets applied. No stream
             // is returned.
-            var files = FormPrinter.SaveToFiles();
+            var files = generator.SaveToFiles();
             var render = new Render(files, PrePrintedOffset: parameters.PrePrintedOffset, PrePrintedSizeOffset: parameters.PrePrintedSizeOffset);
             render.PrintPdf();
         }
@@ -159,7 +159,7 @@ namespace LanviLor.Forms2023
 
                 //Have to add the default data in the FOR EACH LOOP ABOVE ^ since there could possibly 
                 //be more than 1 form on the page. If we only added it after, it would add it to the last
-                //page and not give it to the other forms that are printed above the defualt data
+                //page and not give it to the other forms that are printed above the default data
             }
             else
             {

@@ -45,8 +45,8 @@ namespace LanviLor.Forms2023
             List<List<FieldData>> map = new List<List<FieldData>>();
             foreach (var form in f)
             {
-                var fed = form as FireFormData.Forms2023._1099_A;
-                var fd = fed.ToFieldData();
+                var internalForm = form as FireFormData.Forms2023._1099_A;
+                var fd = internalForm.ToFieldData();
                 map.Add(fd);
             }
 
@@ -57,17 +57,17 @@ namespace LanviLor.Forms2023
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             var stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
             // The memory-only mode is requested only for the Normal print type.
-            var FormPrinter = new Generate(stream, isDraft: parameters.IsDraft, isMemoryOnly: parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
+            var generator = new Generate(stream, isDraft: parameters.IsDraft, isMemoryOnly: parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
 
             foreach (var fields in filledMap)
             {
-                FormPrinter.ApplyDataToPage(fields);
+                generator.ApplyDataToPage(fields);
             }
             
             // The PDF goes through a temp file, is copied fully into memory, and the file is
             // deleted before returning. The caller gets a stream with no file behind it.
             var p = System.IO.Path.GetTempFileName() ;
-            FormPrinter.Save( p);
+            generator.Save( p);
             MemoryStream mem = new MemoryStream(System.IO.File.ReadAllBytes(p));
             mem.Position = 0;
             File.Delete(p);
@@ -86,8 +86,8 @@ namespace LanviLor.Forms2023
             List<List<FieldData>> map = new List<List<FieldData>>();
             foreach (var form in f)
             {
-                var fed = form as FireFormData.Forms2023._1099_A;
-                var fd = fed.ToFieldData();
+                var internalForm = form as FireFormData.Forms2023._1099_A;
+                var fd = internalForm.ToFieldData();
                 map.Add(fd);
             }
 
@@ -95,16 +95,16 @@ namespace LanviLor.Forms2023
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             var stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var FormPrinter = new Generate(stream, isDraft: parameters.IsDraft, isMemoryOnly: parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
+            var generator = new Generate(stream, isDraft: parameters.IsDraft, isMemoryOnly: parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
 
             foreach (var fields in filledMap)
             {
-                FormPrinter.ApplyDataToPage(fields);
+                generator.ApplyDataToPage(fields);
             }
 
             // Unlike PrintToPDF, this sends the pages to the printer, shifted by the pre-printed
             // offsets, and returns nothing.
-            var files = FormPrinter.SaveToFiles();
+            var files = generator.SaveToFiles();
             var render = new Render(files, PrePrintedOffset: parameters.PrePrintedOffset, PrePrintedSizeOffset: parameters.PrePrintedSizeOffset);
             render.PrintPdf();
         }
@@ -155,7 +155,7 @@ namespace LanviLor.Forms2023
 
                 //Have to add the default data in the FOR EACH LOOP ABOVE ^ since there could possibly 
                 //be more than 1 form on the page. If we only added it after, it would add it to the last
-                //page and not give it to the other forms that are printed above the defualt data
+                //page and not give it to the other forms that are printed above the default data
             }
             else
             {

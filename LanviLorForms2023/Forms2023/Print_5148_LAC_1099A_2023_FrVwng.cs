@@ -128,8 +128,8 @@ namespace LanviLor.Forms2023
             var tempPaths = generator.SaveToFiles();
 
             // Print Generated Form
-            Render hummus = new Render(tempPaths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-            hummus.PrintPdf();
+            Render render = new Render(tempPaths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
         }
 
         /// <summary>

@@ -48,8 +48,8 @@ namespace LanviLor.Forms2023
             List<List<FieldData>> map = new List<List<FieldData>>();
             foreach (var form in f)
             {
-                var fed = form as FireFormData.Forms2023._1099_A;
-                var fd = fed.ToFieldData();
+                var internalForm = form as FireFormData.Forms2023._1099_A;
+                var fd = internalForm.ToFieldData();
                 map.Add(fd);
             }
 
@@ -60,16 +60,16 @@ namespace LanviLor.Forms2023
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             var stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
             // Memory-only mode is chosen only for the Normal print type.
-            var FormPrinter = new Generate(stream, isDraft: parameters.IsDraft, isMemoryOnly: parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
+            var generator = new Generate(stream, isDraft: parameters.IsDraft, isMemoryOnly: parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
 
             foreach (var fields in filledMap)
             {
-                FormPrinter.ApplyDataToPage(fields);
+                generator.ApplyDataToPage(fields);
             }
             
             // Round-trips through a temp file that is deleted once its bytes are in memory.
             var p = System.IO.Path.GetTempFileName() ;
-            FormPrinter.Save( p);
+            generator.Save( p);
             MemoryStream mem = new MemoryStream(System.IO.File.ReadAllBytes(p));
             mem.Position = 0;
             File.Delete(p);
@@ -88,8 +88,8 @@ namespace LanviLor.Forms2023
             List<List<FieldData>> map = new List<List<FieldData>>();
             foreach (var form in f)
             {
-                var fed = form as FireFormData.Forms2023._1099_A;
-                var fd = fed.ToFieldData();
+                var internalForm = form as FireFormData.Forms2023._1099_A;
+                var fd = internalForm.ToFieldData();
                 map.Add(fd);
             }
 
@@ -97,15 +97,15 @@ namespace LanviLor.Forms2023
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             var stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var FormPrinter = new Generate(stream, isDraft: parameters.IsDraft, isMemoryOnly: parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
+            var generator = new Generate(stream, isDraft: parameters.IsDraft, isMemoryOnly: parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
 
             foreach (var fields in filledMap)
             {
-                FormPrinter.ApplyDataToPage(fields);
+                generator.ApplyDataToPage(fields);
             }
 
             // Sends the pages to the printer, offset for pre-printed stock, and returns nothing.
-            var files = FormPrinter.SaveToFiles();
+            var files = generator.SaveToFiles();
             var render = new Render(files, PrePrintedOffset: parameters.PrePrintedOffset, PrePrintedSizeOffset: parameters.PrePrintedSizeOffset);
             render.PrintPdf();
         }
@@ -155,7 +155,7 @@ namespace LanviLor.Forms2023
 
                 //Have to add the default data in the FOR EACH LOOP ABOVE ^ since there could possibly 
                 //be more than 1 form on the page. If we only added it after, it would add it to the last
-                //page and not give it to the other forms that are printed above the defualt data
+                //page and not give it to the other forms that are printed above the default data
             }
             else
             {

@@ -118,12 +118,12 @@ namespace LanviLor.Forms2023
                 GenerateFile.ApplyDataToPage(pageInfo);
             }
 
-            var filess = GenerateFile.SaveToFiles();
+            var files = GenerateFile.SaveToFiles();
 
             // The pre-printed offsets shift the filled data to line up with the form stock.
-            var onlyFormFile = new Render(filess, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            var render = new Render(files, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
 
-            onlyFormFile.PrintPdf();
+            render.PrintPdf();
         }
 
         /// <summary>
@@ -185,8 +185,8 @@ namespace LanviLor.Forms2023
                     {
                         // Only defaults whose names end with the slot number are kept. For slot 1,
                         // a name ending in 11 also matches.
-                        List<FieldData> ret2 = defaultData.Where(q => q.Name.EndsWith(formNo.ToString())).ToList();
-                        pageData.AddRange(ret2);
+                        List<FieldData> formDefaultData = defaultData.Where(q => q.Name.EndsWith(formNo.ToString())).ToList();
+                        pageData.AddRange(formDefaultData);
                     }
 
                     if (formNo >= numberOfFormsPerPage)

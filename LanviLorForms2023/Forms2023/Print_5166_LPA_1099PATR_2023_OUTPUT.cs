@@ -33,10 +33,10 @@ namespace LanviLor.Forms2023
                 throw new Exception("No printable forms found");
             }
             List<List<FieldData>> data = new List<List<FieldData>>();
-            foreach (I_1099_PATR i0991099form in items)
+            foreach (I_1099_PATR form in items)
             {
-                _1099_PATR i0991099formData = i0991099form as _1099_PATR;
-                List<FieldData> fd = i0991099formData.ToFieldData();
+                _1099_PATR formData = form as _1099_PATR;
+                List<FieldData> fd = formData.ToFieldData();
                 data.Add(fd);
             }
             // Copy prints repeat one recipient in every slot of a page; other kinds tile
@@ -44,19 +44,19 @@ namespace LanviLor.Forms2023
             List<List<FieldData>> dataToPrint = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Copy, parameters.DefaultData);
             var thisAssembly = Assembly.GetExecutingAssembly();
             Stream resourceStream = thisAssembly.GetManifestResourceStream(RESOURCE_NAME);
-            var g = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Browser);
+            var generator = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Browser);
             foreach (List<FieldData> dataItem in dataToPrint)
             {
-                g.ApplyDataToPage(dataItem);
+                generator.ApplyDataToPage(dataItem);
             }
-            var t = Path.GetTempFileName();
-            g.Save(t);
+            var tempFile = Path.GetTempFileName();
+            generator.Save(tempFile);
             // The file is read fully into memory so the temporary file can be deleted before
             // returning.
-            var outStream = new MemoryStream(File.ReadAllBytes(t));
+            var outStream = new MemoryStream(File.ReadAllBytes(tempFile));
             // Rewound so the caller reads the PDF from the start.
             outStream.Position = 0;
-            File.Delete(t);
+            File.Delete(tempFile);
             return outStream;
         }
 
@@ -68,23 +68,23 @@ namespace LanviLor.Forms2023
                 throw new Exception("No printable forms found");
             }
             List<List<FieldData>> data = new List<List<FieldData>>();
-            foreach (I_1099_PATR i0991099form in items)
+            foreach (I_1099_PATR form in items)
             {
-                _1099_PATR i0991099formData = i0991099form as _1099_PATR;
-                List<FieldData> fd = i0991099formData.ToFieldData();
+                _1099_PATR formData = form as _1099_PATR;
+                List<FieldData> fd = formData.ToFieldData();
                 data.Add(fd);
             }
             List<List<FieldData>> dataToPrint = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Copy, parameters.DefaultData);
             var thisAssembly = Assembly.GetExecutingAssembly();
             Stream resourceStream = thisAssembly.GetManifestResourceStream(RESOURCE_NAME);
-            var g = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Browser);
+            var generator = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Browser);
             foreach (List<FieldData> dataItem in dataToPrint)
             {
-                g.ApplyDataToPage(dataItem);
+                generator.ApplyDataToPage(dataItem);
             }
-            var filePaths = g.SaveToFiles();
-            var r = new Render(filePaths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-            r.PrintPdf();
+            var filePaths = generator.SaveToFiles();
+            var renderer = new Render(filePaths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            renderer.PrintPdf();
 
         }
 

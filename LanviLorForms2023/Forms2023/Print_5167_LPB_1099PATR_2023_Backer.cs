@@ -138,11 +138,11 @@ namespace LanviLor.Forms2023
             }
 
             /*** RENDER PDF ***/
-            var prntInstructions = pdf.SaveToFiles();
+            var files = pdf.SaveToFiles();
 
             // The pre-printed offsets from the parameters are applied when rendering to the
             // printer.
-            var render = new Render(prntInstructions, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            var render = new Render(files, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
             render.PrintPdf();
         }
 

@@ -37,16 +37,16 @@ namespace LanviLor.Forms2023
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
         {
             //extract the parameters and filter out any of the wrong type
-            var temp = ExtractOperableItems(forms);
+            var operableForms = ExtractOperableItems(forms);
 
             // Input with no matching items is rejected instead of producing an empty document.
-            if (temp.Count == 0)
+            if (operableForms.Count == 0)
             {
                 throw new Exception("No printable forms found");
             }
 
             var data = new List<List<FieldData>>();
-            foreach (I_5498 obj in temp)
+            foreach (I_5498 obj in operableForms)
             {
                 var pform = obj as _5498;
                 var fields = pform.ToFieldData();
@@ -57,20 +57,20 @@ namespace LanviLor.Forms2023
             var allData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SeperateForAddress, parameters.DefaultData);
 
             var _assembly = Assembly.GetExecutingAssembly();
-            var _imageStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var _templateStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var render = new Generate(_imageStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.WithText);
+            var generator = new Generate(_templateStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.WithText);
 
             foreach (var formData in allData)
             {
-                render.ApplyDataToPage(formData);
+                generator.ApplyDataToPage(formData);
             }
 
             // The renderer writes to a file, so the bytes are copied into memory and the temporary
             // file is deleted before returning. The caller owns the returned stream.
             var tempFileName = Path.GetTempFileName();
 
-            render.Save(tempFileName);
+            generator.Save(tempFileName);
 
 
             var returnStream = new MemoryStream(File.ReadAllBytes(tempFileName));
@@ -83,15 +83,15 @@ namespace LanviLor.Forms2023
 
         public void Print(List<object> forms, PrintParameters parameters)
         {
-            var temp = ExtractOperableItems(forms);
+            var operableForms = ExtractOperableItems(forms);
 
-            if (temp.Count == 0)
+            if (operableForms.Count == 0)
             {
                 throw new Exception("No printable forms found");
             }
 
             var data = new List<List<FieldData>>();
-            foreach(I_5498 obj in temp)
+            foreach(I_5498 obj in operableForms)
             {
                 var pform = obj as _5498;
                 var fields = pform.ToFieldData();
@@ -102,16 +102,16 @@ namespace LanviLor.Forms2023
             var allData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SeperateForAddress, parameters.DefaultData);
 
             var _assembly = Assembly.GetExecutingAssembly();
-            var _imageStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var _templateStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-			var render = new Generate(_imageStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.WithText); 
+			var generator = new Generate(_templateStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.WithText); 
           
 			foreach (var formData in allData)
             {
-                render.ApplyDataToPage(formData);
+                generator.ApplyDataToPage(formData);
             }
            
-            var tempFiles = render.SaveToFiles();
+            var tempFiles = generator.SaveToFiles();
 
 			var doc = new Render(tempFiles, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
             doc.PrintPdf();

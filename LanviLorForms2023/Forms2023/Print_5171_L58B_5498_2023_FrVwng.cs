@@ -44,22 +44,22 @@ namespace LanviLor.Forms2023
 				// generated.
 				throw new Exception("No printable forms found");
 			}
-			var l = new List<List<FieldData>>();
+			var formsFieldData = new List<List<FieldData>>();
 			foreach (I_5498 entry in items)
 			{
-				var entry2 = entry as _5498;
-				var data = entry2.ToFieldData();
-				l.Add(data);
+				var internalForm = entry as _5498;
+				var data = internalForm.ToFieldData();
+				formsFieldData.Add(data);
 			}
 			// The recipient kind repeats each record across one page. Other kinds pack consecutive
 			// records onto shared pages.
-			var data2 = FillFormsData(l, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
+			var pagesFieldData = FillFormsData(formsFieldData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
 
 			Assembly assembly = Assembly.GetExecutingAssembly();
 			var resourceStream = assembly.GetManifestResourceStream(Print_5171_L58B_5498_2023_FrVwng.RESOURCE_NAME);
 
 			Generate generate = new Generate(resourceStream,parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AO_PDF);
-			foreach (var entry in data2)
+			foreach (var entry in pagesFieldData)
 			{
 				generate.ApplyDataToPage(entry);
 			}
@@ -81,20 +81,20 @@ namespace LanviLor.Forms2023
 			{
 				throw new Exception("No printable forms found");
 			}
-			var l = new List<List<FieldData>>();
+			var formsFieldData = new List<List<FieldData>>();
 			foreach (I_5498 entry in items)
 			{
-				var entry2 = entry as _5498;
-				var data = entry2.ToFieldData();
-				l.Add(data);
+				var internalForm = entry as _5498;
+				var data = internalForm.ToFieldData();
+				formsFieldData.Add(data);
 			}
-			var data2 = FillFormsData(l, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
+			var pagesFieldData = FillFormsData(formsFieldData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
 
 			Assembly assembly = Assembly.GetExecutingAssembly();
 			var resourceStream = assembly.GetManifestResourceStream(Print_5171_L58B_5498_2023_FrVwng.RESOURCE_NAME);
 
 			Generate generate = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AO_PDF);
-			foreach (var entry in data2)
+			foreach (var entry in pagesFieldData)
 			{
 				generate.ApplyDataToPage(entry);
 			}

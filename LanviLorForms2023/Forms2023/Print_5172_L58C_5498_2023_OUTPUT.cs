@@ -37,16 +37,16 @@ namespace LanviLor.Forms2023
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
         {
             //extract the parameters and filter out any of the wrong type
-            var temp = ExtractOperableItems(forms);
+            var operableForms = ExtractOperableItems(forms);
 
             // Throws when nothing in the input is an I_5498.
-            if (temp.Count == 0)
+            if (operableForms.Count == 0)
             {
                 throw new Exception("No printable forms found");
             }
 
             var data = new List<List<FieldData>>();
-            foreach (I_5498 obj in temp)
+            foreach (I_5498 obj in operableForms)
             {
                 var pform = obj as _5498;
                 var fields = pform.ToFieldData();
@@ -57,18 +57,18 @@ namespace LanviLor.Forms2023
             var allData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SeperateForAddress, parameters.DefaultData);
 
             var _assembly = Assembly.GetExecutingAssembly();
-            var _imageStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var _templateStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var render = new Generate(_imageStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.WithText);
+            var generator = new Generate(_templateStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.WithText);
 
             foreach (var formData in allData)
             {
-                render.ApplyDataToPage(formData);
+                generator.ApplyDataToPage(formData);
             }
 
             var tempFileName = Path.GetTempFileName();
 
-            render.Save(tempFileName);
+            generator.Save(tempFileName);
 
 
             // The saved file is read into memory and then deleted. The caller receives a stream
@@ -83,15 +83,15 @@ namespace LanviLor.Forms2023
 
         public void Print(List<object> forms, PrintParameters parameters)
         {
-            var temp = ExtractOperableItems(forms);
+            var operableForms = ExtractOperableItems(forms);
 
-            if (temp.Count == 0)
+            if (operableForms.Count == 0)
             {
                 throw new Exception("No printable forms found");
             }
 
             var data = new List<List<FieldData>>();
-            foreach(I_5498 obj in temp)
+            foreach(I_5498 obj in operableForms)
             {
                 var pform = obj as _5498;
                 var fields = pform.ToFieldData();
@@ -102,18 +102,18 @@ namespace LanviLor.Forms2023
             var allData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SeperateForAddress, parameters.DefaultData);
 
             var _assembly = Assembly.GetExecutingAssembly();
-            var _imageStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var _templateStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-			var render = new Generate(_imageStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.WithText); 
+			var generator = new Generate(_templateStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.WithText); 
           
 			foreach (var formData in allData)
             {
-                render.ApplyDataToPage(formData);
+                generator.ApplyDataToPage(formData);
             }
            
             // The pages are saved to files, which Render prints using the pre-printed position and
             // size offsets.
-            var tempFiles = render.SaveToFiles();
+            var tempFiles = generator.SaveToFiles();
 
 			var doc = new Render(tempFiles, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
             doc.PrintPdf();

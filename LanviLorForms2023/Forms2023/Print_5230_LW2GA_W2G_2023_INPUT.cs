@@ -31,8 +31,8 @@ namespace LanviLor.Forms2023
         /// </summary>
         public List<FireFormInterfaces.Forms2023.IW_2G> ExtractOperableItems(List<object> objects)
         {
-            var select = typeof(FireFormInterfaces.Forms2023.IW_2G);
-            var found = objects.Where(q => select.IsAssignableFrom(q.GetType())).
+            var wantedType = typeof(FireFormInterfaces.Forms2023.IW_2G);
+            var found = objects.Where(q => wantedType.IsAssignableFrom(q.GetType())).
                 Select(q => (FireFormInterfaces.Forms2023.IW_2G)q).
                 ToList();
             return found;
@@ -49,8 +49,8 @@ namespace LanviLor.Forms2023
             var data = new List<List<FieldData>>();
             foreach (var form in operableItems)
             {
-                var s = form as FireFormData.Forms2023.W_2G;
-                var dataRow = s.ToFieldData();
+                var internalForm = form as FireFormData.Forms2023.W_2G;
+                var dataRow = internalForm.ToFieldData();
                 data.Add(dataRow);
             }
             // Each inner list holds the fields for one page, and ApplyDataToPage fills one
@@ -60,19 +60,19 @@ namespace LanviLor.Forms2023
             //load the resource to a resource stream
             Assembly assembly = Assembly.GetExecutingAssembly();
             var stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var render = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Interactive);
+            var generator = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Interactive);
 
             //loop and distribute data for this form/page
             foreach (var page in newData)
             {
-                render.ApplyDataToPage(page);
+                generator.ApplyDataToPage(page);
             }
 
             //save out the files
             var fn = Path.GetTempFileName();
             // Generate saves to a path, so the PDF goes through a temp file and is read back into
             // memory. The returned stream stays seekable after the file is deleted.
-            render.Save(fn);
+            generator.Save(fn);
             var positionableStream = new MemoryStream(File.ReadAllBytes(fn));
             positionableStream.Position = 0;
             File.Delete(fn);
@@ -88,8 +88,8 @@ namespace LanviLor.Forms2023
             var data = new List<List<FieldData>>();
             foreach (var form in operableItems)
             {
-                var s = form as FireFormData.Forms2023.W_2G;
-                var dataRow = s.ToFieldData();
+                var internalForm = form as FireFormData.Forms2023.W_2G;
+                var dataRow = internalForm.ToFieldData();
                 data.Add(dataRow);
             }
             var newData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage, parameters.DefaultData);
@@ -97,16 +97,16 @@ namespace LanviLor.Forms2023
             //load the resource to a resource stream
             Assembly assembly = Assembly.GetExecutingAssembly();
             var stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var render = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Interactive);
+            var generator = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Interactive);
 
             //loop and distribute data for this form/page
             foreach (var page in newData)
             {
-                render.ApplyDataToPage(page);
+                generator.ApplyDataToPage(page);
             }
 
             //save out the files
-            var fileNames = render.SaveToFiles();
+            var fileNames = generator.SaveToFiles();
 
             //compensate for offset when printing
             var renderer = new Render(fileNames, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);

@@ -35,8 +35,8 @@ namespace LanviLor.Forms2023
         /// </summary>
         public List<IW_2C> ExtractOperableItems(List<object> objects)
         {
-            var found = typeof(IW_2C);
-            var items = objects.Where(q => found.IsAssignableFrom(q.GetType())).Select(q => (IW_2C)q).ToList();
+            var wantedType = typeof(IW_2C);
+            var items = objects.Where(q => wantedType.IsAssignableFrom(q.GetType())).Select(q => (IW_2C)q).ToList();
             return items;
         }
 
@@ -53,17 +53,16 @@ namespace LanviLor.Forms2023
             foreach (var f in selected)
             {
                 var actual = f as W_2C;
-                var asstuff = actual.ToFieldData();
-                data.Add(asstuff);
+                var fields = actual.ToFieldData();
+                data.Add(fields);
             }
 
-            var numperPage = FORMS_PER_PAGE;
 
             // The Single form kind takes the copy-per-record path of FillFormsData. Every other
             // kind packs records onto pages in order.
-            var objectData = FillFormsData(data, numperPage, parameters.FormKind == PrintParameters.FormKindEnum.Single, parameters.DefaultData);
-            var assy = Assembly.GetExecutingAssembly();
-            var tosend = assy.GetManifestResourceStream(RESOURCE_NAME);
+            var objectData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Single, parameters.DefaultData);
+            var assembly = Assembly.GetExecutingAssembly();
+            var stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
             // Only an explicit true turns on draft mode.
             var drafts = false;
@@ -73,18 +72,18 @@ namespace LanviLor.Forms2023
             var paper = true;
             if (parameters.PrintType == PrintParameters.PrintTypeEnum.Electronic)
                 paper = false;
-            var genarator = new Generate(tosend, drafts, paper);
+            var generator = new Generate(stream, drafts, paper);
 
             foreach (var o in objectData)
             {
-                genarator.ApplyDataToPage(o);
+                generator.ApplyDataToPage(o);
             }
 
             // The generator saves to a path, so the output goes through a temp file. Its bytes are
             // read fully into memory before deletion, so the returned stream does not depend on
             // the file.
             var tempPDF = Path.GetTempFileName();
-            genarator.Save(tempPDF);
+            generator.Save(tempPDF);
             
             var returnThis=new MemoryStream(File.ReadAllBytes(tempPDF));
             // Rewound so the caller reads from the start.
@@ -110,14 +109,13 @@ namespace LanviLor.Forms2023
             foreach (var f in selected)
             {
                 var actual = f as W_2C;
-                var asstuff = actual.ToFieldData(); ;
-                data.Add(asstuff);
+                var fields = actual.ToFieldData();
+                data.Add(fields);
             }
 
-            var numperPage = FORMS_PER_PAGE;
-            var objectData = FillFormsData(data, numperPage, parameters.FormKind == PrintParameters.FormKindEnum.Single, parameters.DefaultData); ;
-            var assy = Assembly.GetExecutingAssembly();
-            var tosend = assy.GetManifestResourceStream(RESOURCE_NAME);
+            var objectData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Single, parameters.DefaultData);
+            var assembly = Assembly.GetExecutingAssembly();
+            var stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
             var drafts = false;
             if (parameters.IsDraft == true)
@@ -125,30 +123,30 @@ namespace LanviLor.Forms2023
             var paper = true;
             if (parameters.PrintType == PrintParameters.PrintTypeEnum.Electronic)
                 paper = false;
-            var genarator = new Generate(tosend, drafts, paper);
+            var generator = new Generate(stream, drafts, paper);
 
 
             foreach (var o in objectData)
             {
-                genarator.ApplyDataToPage(o);
+                generator.ApplyDataToPage(o);
             }
 
 
             // Pages are saved to files and given to the renderer with the pre-printed offsets from
             // the parameters.
-            var filesToShow = genarator.SaveToFiles();
-            var renderrer = new Render(filesToShow, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            var filesToShow = generator.SaveToFiles();
+            var renderer = new Render(filesToShow, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
 
             //Render File and Print
-            renderrer.PrintPdf();
+            renderer.PrintPdf();
         }
 
         /// <summary>
-        /// Fills virtual forms data Extraacts the data into virtualobject data forms
+        /// Groups the forms' field lists into one field list per page
         /// </summary>
         /// <param name="data"> List of Printable Data</param>
         /// <param name="numberOfFormsPerPage"> Number of forms per Page</param>
-        /// <param name="sameRecipientPerPage"> SameReceipent for forms for multiple instances of same forms</param>
+        /// <param name="sameRecipientPerPage"> True to repeat each form in every slot of its own page</param>
         /// <param name="defaultData"> Default Values to Apply to All forms</param>
         private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numberOfFormsPerPage, bool sameRecipientPerPage, List<FieldData> defaultData)
         {

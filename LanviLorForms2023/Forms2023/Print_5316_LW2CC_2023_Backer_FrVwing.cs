@@ -29,9 +29,9 @@ namespace LanviLor.Forms2023
 
         public System.Collections.Generic.List<FireFormInterfaces.Forms2023.IW_2C> ExtractOperableItems(System.Collections.Generic.List<object> objects)
         {
-            Type tpOperable_ = typeof(FireFormInterfaces.Forms2023.IW_2C);
+            Type operableType = typeof(FireFormInterfaces.Forms2023.IW_2C);
             // Keeps input order; a null entry throws at GetType.
-            List<FireFormInterfaces.Forms2023.IW_2C> items = objects.Where(q => tpOperable_.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2023.IW_2C)q).ToList();
+            List<FireFormInterfaces.Forms2023.IW_2C> items = objects.Where(q => operableType.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2023.IW_2C)q).ToList();
             return items;
         }
 
